@@ -43,9 +43,9 @@ namespace RalreVia.Models
         private string _ladderRank;
         public string LadderRank
         {
-            // Ranks above 1000 display as "999+", so exactly 1000 still shows "1000"; non-numeric
-            // or null text passes through as stored.
-            get => int.TryParse(_ladderRank, out int rank) && rank > 1000 ? "999+" : _ladderRank;
+            // Ranks from 1000 on display as "999+", so no rank shows four digits; non-numeric or
+            // null text passes through as stored.
+            get => int.TryParse(_ladderRank, out int rank) && rank >= 1000 ? "999+" : _ladderRank;
             set => SetProperty(ref _ladderRank, value);
         }
         

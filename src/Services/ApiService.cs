@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using RalreVia.Models;
 using System.Text.Json;
@@ -18,7 +20,7 @@ namespace RalreVia.Services
     {
         private const string ServerApiUrl = "https://shequfu.gamehub.example/api/server.php";
         private const string UserInfoApiUrl = "https://game.gamehub.example/steamtest";
-        private const string TopApiUrl = "https://ucp.gamehub.example/top1.php";
+        public const string TopApiUrl = "https://ucp.gamehub.example/top1.php";
         private const string PostsApiUrl = "https://game.gamehub.example/api_posts.php";
         private const string DalabaApiUrl = "https://game.gamehub.example/dalaba.php";
 
@@ -29,11 +31,23 @@ namespace RalreVia.Services
             // One HttpClient is kept for the service's lifetime, so connections are reused across
             // calls rather than created per request.
             var handler = new HttpClientHandler();
-            _httpClient = new HttpClient(handler);
+            // RALREVIA_API_SERVER (e.g. http://127.0.0.1:5080) sends every request to that origin
+            // instead, keeping path and query.
+            var apiServer = Environment.GetEnvironmentVariable("RALREVIA_API_SERVER");
+            _httpClient = new HttpClient(string.IsNullOrEmpty(apiServer) ? handler : new ApiServerRedirect(new Uri(apiServer), handler));
             // One 10-second timeout covers every call in this service. A timeout surfaces as an
             // exception and is handled by each method's catch.
             _httpClient.Timeout = TimeSpan.FromSeconds(10);
             _httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("RalreViaLauncher/1.0");
+        }
+
+        private sealed class ApiServerRedirect(Uri origin, HttpMessageHandler inner) : DelegatingHandler(inner)
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                request.RequestUri = new Uri(origin, request.RequestUri!.PathAndQuery);
+                return base.SendAsync(request, cancellationToken);
+            }
         }
 
         public async Task<List<ServerInfo>> GetServersAsync()
@@ -617,6 +631,51 @@ namespace RalreVia.Services
             catch (Exception ex)
             {
                 return ex.Message;
+            }
+        }
+
+        public async Task<UpdateInfo?> GetUpdateInfoAsync()
+        {
+            try
+            {
+                return await _httpClient.GetFromJsonAsync<UpdateInfo>("https://ucp.gamehub.example/ralrevia/update.php");
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine($"API Error (GetUpdateInfo): {ex.Message}");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Saves url to path and reports the fraction done from 0 to 1 when the size is known;
+        /// false on any failure.
+        /// </summary>
+        public async Task<bool> DownloadFileAsync(string url, string path, Action<double> progress)
+        {
+            try
+            {
+                using var response = await _httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                response.EnsureSuccessStatusCode();
+                var total = response.Content.Headers.ContentLength ?? 0;
+                await using var source = await response.Content.ReadAsStreamAsync();
+                await using var target = File.Create(path);
+                var buffer = new byte[81920];
+                long done = 0;
+                int read;
+                while ((read = await source.ReadAsync(buffer)) > 0)
+                {
+                    await target.WriteAsync(buffer.AsMemory(0, read));
+                    done += read;
+                    if (total > 0) progress((double)done / total);
+                }
+                progress(1);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine($"API Error (DownloadFile): {ex.Message}");
+                return false;
             }
         }
     }

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace RalreVia.Views
+{
+    public partial class KeyBindingView : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML; all behaviour comes from the bound view model.
+        /// </summary>
+        public KeyBindingView()
+        {
+            InitializeComponent();
+        }
+    }
+}
