@@ -597,11 +597,9 @@ namespace RalreVia.Services
                 var url = $"https://game.gamehub.example/cs2ucp/sync_data.php?uid={uid}";
                 var response = await _httpClient.GetFromJsonAsync<JsonElement>(url);
                 // Null means success, matching SetHonorAsync and SyncVipAsync. Any other status
-                // yields the server message, or a fixed failure text if there is none.
+                // yields the server message, or a fixed failure text if there is none or it is null.
                 if (response.TryGetProperty("status", out var p) && p.GetString() == "success") return null;
-                // GetString may return null here if "message" is JSON null, which the caller would
-                // read as success.
-                if (response.TryGetProperty("message", out var m)) return m.GetString();
+                if (response.TryGetProperty("message", out var m)) return m.GetString() ?? "同步失败";
                 return "同步失败";
             }
             catch (Exception ex)

@@ -129,7 +129,7 @@ namespace RalreVia.ViewModels
         {
             while (_isAutoCheckRunning)
             {
-                // Polls every 2000 ms until a signed-in account is found.
+                // Polls every 2000 ms until login leaves this screen.
                 await Task.Delay(2000); 
                 
                 if (!IsSteamRunning)
@@ -256,6 +256,9 @@ namespace RalreVia.ViewModels
                     _mainViewModel.CurrentUserAvatar = _cachedAvatarPath;
                 }
 
+                // This screen is left for good: a later login screen is a new instance.
+                _isAutoCheckRunning = false;
+                _mainViewModel.PropertyChanged -= OnMainViewModelPropertyChanged;
                 _mainViewModel.NavigateToServerList();
             }
         }

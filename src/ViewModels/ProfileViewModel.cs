@@ -314,13 +314,15 @@ namespace RalreVia.ViewModels
 
         /// <summary>
         /// Calls with only a message bind to this overload rather than the one with an optional
-        /// flag, so one-argument feedback hides after 3 seconds and also clears its text.
+        /// flag, so one-argument feedback hides after 3 seconds and also clears its text, unless a
+        /// newer message has replaced it by then.
         /// </summary>
         private async void ShowFeedback(string message)
         {
             FeedbackMessage = message;
             IsFeedbackVisible = true;
             await Task.Delay(3000);
+            if (FeedbackMessage != message) return;
             IsFeedbackVisible = false;
             FeedbackMessage = null;
         }
@@ -444,6 +446,7 @@ namespace RalreVia.ViewModels
             var profile = await _apiService.GetUserStatsAsync(_mainViewModel.SteamId);
             if (profile == null || !string.IsNullOrEmpty(profile.ErrorMessage)) return;
 
+            profile.WzdPoints = (await _apiService.GetWzdPointsAsync(_mainViewModel.SteamId)).ToString();
             UserProfile = profile;
 
             if (!string.IsNullOrEmpty(UserProfile.Rank))

@@ -63,6 +63,8 @@ public class ProfileTests : IClassFixture<StandInServer>
         Assert.StartsWith("签到成功", profile.FeedbackMessage);
         Assert.True(profile.IsCheckInDisabled);
         Assert.Equal(DateTime.Today, SettingsService.GetLastCheckInDate());
+        // The profile reloaded after check-in keeps its text points.
+        Assert.Equal("5", profile.UserProfile!.WzdPoints);
 
         await profile.CheckInCommand.ExecuteAsync(null);
         Assert.Equal("你今天签过到啦！", profile.FeedbackMessage);
