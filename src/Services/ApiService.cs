@@ -599,7 +599,7 @@ namespace RalreVia.Services
                 // Null means success, matching SetHonorAsync and SyncVipAsync. Any other status
                 // yields the server message, or a fixed failure text if there is none or it is null.
                 if (response.TryGetProperty("status", out var p) && p.GetString() == "success") return null;
-                if (response.TryGetProperty("message", out var m)) return m.GetString() ?? "同步失败";
+                if (response.TryGetProperty("message", out var m) && m.GetString() is { } message) return message;
                 return "同步失败";
             }
             catch (Exception ex)
