@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using RalreVia.Models;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace RalreVia.Services
 {
@@ -147,7 +148,7 @@ namespace RalreVia.Services
                 // 2. Fetch Combat Stats (Top List) directly
                 try 
                 {
-                    var combatUrl = $"https://ucp.gamehub.example/top1.php?ajax=1&action=get_stats&steam64={steamId}";
+                    var combatUrl = $"{TopApiUrl}?ajax=1&action=get_stats&steam64={steamId}";
                     var combatResponse = await _httpClient.GetStringAsync(combatUrl);
                     using var doc = JsonDocument.Parse(combatResponse);
                     var root = doc.RootElement;
@@ -206,8 +207,7 @@ namespace RalreVia.Services
             try
             {
                 var url = $"https://a.gamehub.example/lvl/gameqd.php?steamid={steamId}";
-                var result = await _httpClient.GetStringAsync(url);
-                return result;
+                return await _httpClient.GetStringAsync(url);
             }
             catch (Exception ex)
             {
@@ -438,13 +438,13 @@ namespace RalreVia.Services
                 var jsonString = await _httpClient.GetStringAsync(PostsApiUrl);
                 System.Console.WriteLine($"Raw JSON Response: {jsonString}");
 
-                var options = new System.Text.Json.JsonSerializerOptions
+                var options = new JsonSerializerOptions
                 {
-                    NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString | System.Text.Json.Serialization.JsonNumberHandling.WriteAsString,
+                    NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.WriteAsString,
                     PropertyNameCaseInsensitive = true
                 };
 
-                var response = System.Text.Json.JsonSerializer.Deserialize<PostResponse>(jsonString, options);
+                var response = JsonSerializer.Deserialize<PostResponse>(jsonString, options);
 
                 // This endpoint signals success with 200, unlike the other endpoints here, which
                 // use 0.
@@ -578,7 +578,7 @@ namespace RalreVia.Services
                 var resultString = await response.Content.ReadAsStringAsync();
                 // The body is read and parsed whatever the HTTP status is. A non-JSON body throws,
                 // and the exception message is then returned as the error.
-                var result = System.Text.Json.JsonSerializer.Deserialize<VipApiResponse>(resultString);
+                var result = JsonSerializer.Deserialize<VipApiResponse>(resultString);
                 // Null means success. Otherwise the server's message, or a fallback text, is
                 // returned for display.
                 if (result != null && result.Code == 0) return null; 
@@ -622,7 +622,7 @@ namespace RalreVia.Services
                 var url = "https://ucp.gamehub.example/member_hall.php?format=json";
                 var response = await _httpClient.PostAsync(url, content);
                 var resultString = await response.Content.ReadAsStringAsync();
-                var result = System.Text.Json.JsonSerializer.Deserialize<VipApiResponse>(resultString);
+                var result = JsonSerializer.Deserialize<VipApiResponse>(resultString);
                 if (result != null && result.Code == 0) return null;
                 return result?.Message ?? "未知错误";
             }
