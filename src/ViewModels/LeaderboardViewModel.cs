@@ -63,43 +63,43 @@ namespace RalreVia.ViewModels
 
             try
             {
-                var t1 = _apiService.GetRankingDataAsync("gunking");
-                var t2 = _apiService.GetRankingDataAsync("annual");
-                var t3 = _apiService.GetRankingDataAsync("ladder");
-                var t4 = _apiService.GetRankingDataAsync("speed");
+                var gunKingTask = _apiService.GetRankingDataAsync("gunking");
+                var annualTask = _apiService.GetRankingDataAsync("annual");
+                var ladderTask = _apiService.GetRankingDataAsync("ladder");
+                var speedTask = _apiService.GetRankingDataAsync("speed");
 
                 // All four fetches run at once; if any one throws, the catch below reports it and
                 // none of the four lists is updated.
-                await Task.WhenAll(t1, t2, t3, t4);
+                await Task.WhenAll(gunKingTask, annualTask, ladderTask, speedTask);
 
                 // Process GunKing
-                var gk = await t1 ?? new List<RankingItem>();
+                var gunKing = await gunKingTask ?? new List<RankingItem>();
                 // Only the first eight entries are kept, and Rank is rewritten from the position
                 // in the list, so any rank the service sent is replaced: the third entry always
                 // shows 3.
-                gk = gk.Take(8).ToList();
-                for (int i = 0; i < gk.Count; i++) gk[i].Rank = i + 1;
+                gunKing = gunKing.Take(8).ToList();
+                for (int i = 0; i < gunKing.Count; i++) gunKing[i].Rank = i + 1;
                 // A new collection replaces the old one instead of being filled in place, so the
                 // bound list raises a single property change.
-                GunKingRanking = new ObservableCollection<RankingItem>(gk);
+                GunKingRanking = new ObservableCollection<RankingItem>(gunKing);
 
                 // Process Annual
-                var an = await t2 ?? new List<RankingItem>();
-                an = an.Take(8).ToList();
-                for (int i = 0; i < an.Count; i++) an[i].Rank = i + 1;
-                YearRanking = new ObservableCollection<RankingItem>(an);
+                var annual = await annualTask ?? new List<RankingItem>();
+                annual = annual.Take(8).ToList();
+                for (int i = 0; i < annual.Count; i++) annual[i].Rank = i + 1;
+                YearRanking = new ObservableCollection<RankingItem>(annual);
 
                 // Process Ladder
-                var la = await t3 ?? new List<RankingItem>();
-                la = la.Take(8).ToList();
-                for (int i = 0; i < la.Count; i++) la[i].Rank = i + 1;
-                LadderRanking = new ObservableCollection<RankingItem>(la);
+                var ladder = await ladderTask ?? new List<RankingItem>();
+                ladder = ladder.Take(8).ToList();
+                for (int i = 0; i < ladder.Count; i++) ladder[i].Rank = i + 1;
+                LadderRanking = new ObservableCollection<RankingItem>(ladder);
 
                 // Process Speed
-                var sp = await t4 ?? new List<RankingItem>();
-                sp = sp.Take(8).ToList();
-                for (int i = 0; i < sp.Count; i++) sp[i].Rank = i + 1;
-                SpeedRanking = new ObservableCollection<RankingItem>(sp);
+                var speed = await speedTask ?? new List<RankingItem>();
+                speed = speed.Take(8).ToList();
+                for (int i = 0; i < speed.Count; i++) speed[i].Rank = i + 1;
+                SpeedRanking = new ObservableCollection<RankingItem>(speed);
 
                 // Process avatars
                 _ = ProcessAllAvatars();
