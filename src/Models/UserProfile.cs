@@ -114,43 +114,34 @@ namespace RalreVia.Models
             }
         }
 
-        // 添加击杀数统计属性
         [ObservableProperty]
         private string _kills;
 
-        // 添加死亡数统计属性
         [ObservableProperty]
         private string _deaths;
 
-        // 添加爆头数统计属性
         [ObservableProperty]
         private string _headshots;
 
-        // 添加游戏时长统计属性
         [ObservableProperty]
         private string _playtime;
 
-        // 添加爆头率统计属性
         [ObservableProperty]
         private string _headshotRatio;
 
-        // 添加KD比率统计属性
         [ObservableProperty]
         private string _kdRatio;
 
-        // 添加游戏时长(小时)统计属性
         [ObservableProperty]
         private string _playtimeHours;
 
-        // 添加助攻数统计属性
         [ObservableProperty]
         private string _assists;
 
-        // 添加回合胜利数统计属性
         [ObservableProperty]
         private string _roundWin;
 
-        // 添加外勤点数属性
+        // 外勤点数
         [ObservableProperty]
         private string _wzdPoints;
     }
