@@ -349,7 +349,7 @@ namespace RalreVia.ViewModels
             {
                 try
                 {
-                    System.Windows.Clipboard.SetText(UserProfile.SteamId);
+                    Clipboard.SetText(UserProfile.SteamId);
                     ShowFeedback("SteamID已复制");
                     return; // 成功则退出
                 }
@@ -535,10 +535,10 @@ namespace RalreVia.ViewModels
         {
             try
             {
-                var introWindow = new Views.RankIntroWindow();
-                if (System.Windows.Application.Current.MainWindow != null)
+                var introWindow = new RankIntroWindow();
+                if (Application.Current.MainWindow != null)
                 {
-                    var mw = System.Windows.Application.Current.MainWindow;
+                    var mw = Application.Current.MainWindow;
                     introWindow.Owner = mw;
                     try
                     {
@@ -565,7 +565,7 @@ namespace RalreVia.ViewModels
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show($"打开段位介绍失败: {ex.Message}", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show($"打开段位介绍失败: {ex.Message}", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -575,7 +575,7 @@ namespace RalreVia.ViewModels
             if (string.IsNullOrEmpty(_mainViewModel.SteamId)) return;
             // The text point manager shares this view model's ApiService instance.
             var vm = new TextPointManagerViewModel(_apiService, _mainViewModel.SteamId);
-            var window = new RalreVia.Views.TextPointManagerWindow
+            var window = new TextPointManagerWindow
             {
                 DataContext = vm,
                 Owner = Application.Current.MainWindow
