@@ -21,7 +21,7 @@ namespace RalreVia.ViewModels
         /// <summary>
         /// Optional back callback. When it is null, GoBack falls back to opening the server list.
         /// </summary>
-        private System.Action? _onBackAction;
+        private Action? _onBackAction;
 
         [ObservableProperty] private string _userName;
         [ObservableProperty] private string _userAvatar;
@@ -54,7 +54,7 @@ namespace RalreVia.ViewModels
         /// Every text field starts non-empty so that bindings never show null before LoadDataAsync
         /// runs. The renewal texts start in the "not yet opened" form.
         /// </summary>
-        public VipMemberViewModel(MainViewModel mainViewModel, System.Action? onBackAction = null)
+        public VipMemberViewModel(MainViewModel mainViewModel, Action? onBackAction = null)
         {
             _mainViewModel = mainViewModel;
             _onBackAction = onBackAction;
