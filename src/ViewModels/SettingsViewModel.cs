@@ -24,7 +24,9 @@ namespace RalreVia.ViewModels
         [ObservableProperty] private string? _updateMessage;
         [ObservableProperty] private bool _isCheckingUpdate;
 
-        public string CurrentVersion => typeof(SettingsViewModel).Assembly.GetName().Version?.ToString(3) ?? "";
+        private static readonly Version? AppVersion = typeof(SettingsViewModel).Assembly.GetName().Version;
+
+        public string CurrentVersion => AppVersion?.ToString(3) ?? "";
 
         public SettingsViewModel(MainViewModel mainViewModel)
         {
@@ -46,7 +48,7 @@ namespace RalreVia.ViewModels
                 UpdateMessage = "检查更新失败，请稍后重试";
                 return;
             }
-            if (latest <= typeof(SettingsViewModel).Assembly.GetName().Version)
+            if (latest <= AppVersion)
             {
                 UpdateMessage = $"当前已是最新版本 ({CurrentVersion})";
                 return;
